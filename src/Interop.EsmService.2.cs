@@ -7,56 +7,48 @@ namespace EsmService
     /// <summary>
     /// IEsmSrvEvents_OnCompleteEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnCompleteEventHandler([InAttribute()] int dwCookie, [InAttribute()] int bNormal, [InAttribute()] int needleNo);
     
     /// <summary>
     /// IEsmSrvEvents_OnFilenameAckEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnFilenameAckEventHandler([InAttribute()] int dwCookie, [InAttribute()] [MarshalAsAttribute(UnmanagedType.BStr)] string name, [InAttribute()] int nRemain, out int nTotal);
     
     /// <summary>
     /// IEsmSrvEvents_OnProgressEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnProgressEventHandler([InAttribute()] int dwCookie, [InAttribute()] byte state, [InAttribute()] int nPos, [InAttribute()] int nMax, [InAttribute()] int nError, [InAttribute()] ushort nRot, [InAttribute()] byte nNeedleNo);
     
     /// <summary>
     /// IEsmSrvEvents_OnSendProgressEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnSendProgressEventHandler([InAttribute()] int dwCookie, [InAttribute()] int ratio);
     
     /// <summary>
     /// IEsmSrvEvents_OnSendStartEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnSendStartEventHandler([InAttribute()] int dwCookie);
     
     /// <summary>
     /// IEsmSrvEvents_OnSendStopEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnSendStopEventHandler([InAttribute()] int dwCookie, [InAttribute()] int state);
     
     /// <summary>
     /// IEsmSrvEvents_OnStatusChangeEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnStatusChangeEventHandler([InAttribute()] int dwCookie, [InAttribute()] byte state);
     
     /// <summary>
     /// IEsmSrvEvents_OnSyncSetupEventHandler
     /// </summary>
-    [TypeLibTypeAttribute(((short)16))]
     [ComVisibleAttribute(false)]
     public delegate void IEsmSrvEvents_OnSyncSetupEventHandler([InAttribute()] int nSyncMode, [InAttribute()] int dwCookie, [InAttribute()] int bSync);
     
@@ -203,6 +195,64 @@ namespace EsmService
         void OnSendStart([In()] int dwCookie);
     }
     
+    /// <summary>
+    /// IEsmSrvEvents_Event
+    /// </summary>
+    [ComEventInterfaceAttribute(typeof(IEsmSrvEvents), typeof(IEsmSrvEvents_EventProvider))]
+    [ComVisibleAttribute(false)]
+    public interface IEsmSrvEvents_Event
+    {
+        /// <summary>
+        /// OnStatusChange
+        /// </summary>
+        event IEsmSrvEvents_OnStatusChangeEventHandler OnStatusChange;
+
+        /// <summary>
+        /// OnSendProgress
+        /// </summary>
+        event IEsmSrvEvents_OnSendProgressEventHandler OnSendProgress;
+
+        /// <summary>
+        /// OnSendStop
+        /// </summary>
+        event IEsmSrvEvents_OnSendStopEventHandler OnSendStop;
+
+        /// <summary>
+        /// OnProgress
+        /// </summary>
+        event IEsmSrvEvents_OnProgressEventHandler OnProgress;
+
+        /// <summary>
+        /// OnFilenameAck
+        /// </summary>
+        event IEsmSrvEvents_OnFilenameAckEventHandler OnFilenameAck;
+
+        /// <summary>
+        /// OnComplete
+        /// </summary>
+        event IEsmSrvEvents_OnCompleteEventHandler OnComplete;
+
+        /// <summary>
+        /// OnSyncSetup
+        /// </summary>
+        event IEsmSrvEvents_OnSyncSetupEventHandler OnSyncSetup;
+
+        /// <summary>
+        /// OnSendStart
+        /// </summary>
+        event IEsmSrvEvents_OnSendStartEventHandler OnSendStart;
+    }
+
+    /// <summary>
+    /// EsmSrv
+    /// </summary>
+    [ComImport()]
+    [GuidAttribute("E759E57D-DE14-4B9F-BDD2-FDA0089BB219")]
+    [CoClassAttribute(typeof(EsmSrvClass))]
+    public interface EsmSrv : IEsmSrv, IEsmSrvEvents_Event
+    {
+    }
+
     /// <summary>
     /// IEsmSrv
     /// </summary>

@@ -48,13 +48,14 @@ namespace EsmService
             }
         }
         
-        public void OnFilenameAck(int a, string b, int c, ref int d)
+        public void OnFilenameAck(int a, string b, int c, out int d)
         {
             if ((this.m_OnFilenameAckDelegate != null))
             {
                 this.m_OnFilenameAckDelegate(a, b, c, out d);
                 return;
             }
+            d = 0;
         }
         
         public void OnProgress(int a, byte b, int c, int d, int e, ushort f, byte g)
@@ -219,5 +220,29 @@ namespace EsmService
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
         [global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern string get_SewingFilename([global::System.Runtime.InteropServices.In()] int dwCookie);
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnStatusChangeEventHandler OnStatusChange;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnSendProgressEventHandler OnSendProgress;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnSendStopEventHandler OnSendStop;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnProgressEventHandler OnProgress;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnFilenameAckEventHandler OnFilenameAck;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnCompleteEventHandler OnComplete;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnSyncSetupEventHandler OnSyncSetup;
+        
+        [method: global::System.Runtime.CompilerServices.MethodImplAttribute(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        public virtual extern event EsmService.IEsmSrvEvents_OnSendStartEventHandler OnSendStart;
     }
 }
