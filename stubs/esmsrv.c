@@ -357,12 +357,12 @@ static HRESULT GetImageFile(void *p, int index, BSTR *name)
 {
     Srv *s = SRV(p, vtbl);
     const char *dir = s->dir ? s->dir : ".";
-    DIR *d = opendir(dir);
     char **names = NULL;
     int n = 0;
     struct dirent *de;
     struct stat st;
-    if (index < 0) { if (d) closedir(d); return E_INVALIDARG; }
+    if (index < 0) return E_INVALIDARG;
+    DIR *d = opendir(dir);
     if (!d) return FILE_NOT_FOUND;
     while ((de = readdir(d))) {
         char *path = malloc(strlen(dir) + strlen(de->d_name) + 2);
