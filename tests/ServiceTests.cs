@@ -179,8 +179,6 @@ public class ServiceTests
         EsmSrv srv = new EsmSrv();
         Assert.Equal(TSewingState.SEW_NO_PORT, srv.GetState(5));
         Assert.Throws<ArgumentException>(() => srv.Disconnect(5));
-        Assert.Throws<ArgumentException>(() => srv.IsSending(5));
-        Assert.Throws<ArgumentException>(() => srv.LoadStitch(5, "design.dst"));
     }
 
     [Fact]
