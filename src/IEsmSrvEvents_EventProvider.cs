@@ -103,7 +103,7 @@ namespace EsmService {
             try {
                 // count is read before RemoveAt, so inside the match it still includes the helper
                 // being removed.
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     // Helpers added for other events leave this field null and are skipped. Equals
@@ -164,7 +164,7 @@ namespace EsmService {
         public void remove_OnSyncSetup(IEsmSrvEvents_OnSyncSetupEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnSyncSetupDelegate != null) 
@@ -217,7 +217,7 @@ namespace EsmService {
         public void remove_OnComplete(IEsmSrvEvents_OnCompleteEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnCompleteDelegate != null) 
@@ -270,7 +270,7 @@ namespace EsmService {
         public void remove_OnFilenameAck(IEsmSrvEvents_OnFilenameAckEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnFilenameAckDelegate != null) 
@@ -320,7 +320,7 @@ namespace EsmService {
         public void remove_OnProgress(IEsmSrvEvents_OnProgressEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnProgressDelegate != null) 
@@ -370,7 +370,7 @@ namespace EsmService {
         public void remove_OnSendStop(IEsmSrvEvents_OnSendStopEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnSendStopDelegate != null) 
@@ -419,7 +419,7 @@ namespace EsmService {
         public void remove_OnSendProgress(IEsmSrvEvents_OnSendProgressEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnSendProgressDelegate != null) 
@@ -469,7 +469,7 @@ namespace EsmService {
         public void remove_OnStatusChange(IEsmSrvEvents_OnStatusChangeEventHandler h) {
             System.Threading.Monitor.Enter(this);
             try {
-                int count = m_aEventSinkHelpers.Count;
+                int count = ((m_aEventSinkHelpers == null) ? 0 : m_aEventSinkHelpers.Count);
                 for (int index = 0; (index < count); index = (index + 1)) {
                     IEsmSrvEvents_SinkHelper helper = ((IEsmSrvEvents_SinkHelper)(m_aEventSinkHelpers[index]));
                     if (((helper.m_OnStatusChangeDelegate != null) 

@@ -93,10 +93,14 @@ public class EventTests : IDisposable
     public void RemovingAHandlerNeverAddedChangesNothing()
     {
         int calls = 0;
-        ev.OnStatusChange += (c, s) => calls++;
+        IEsmSrvEvents_OnStatusChangeEventHandler h = (c, s) => calls++;
+        ev.OnComplete -= (c, b, n) => calls += 10;
+        ev.OnStatusChange += h;
         ev.OnStatusChange -= (c, s) => calls += 10;
         ev.OnComplete -= (c, b, n) => calls += 10;
         ServiceTests.Connect(srv, 1);
+        ev.OnStatusChange -= h;
+        ev.OnStatusChange -= h;
         Assert.Equal(1, calls);
     }
 }
