@@ -280,10 +280,12 @@ static char *path_of(Srv *s, BSTR name)
     return p;
 }
 
-static int read_file(const char *path, unsigned char **data, size_t *len)
+static int read_file(Srv *s, BSTR name, unsigned char **data, size_t *len)
 {
+    char *path = path_of(s, name);
     FILE *f = fopen(path, "rb");
     struct stat st;
+    free(path);
     if (!f || fstat(fileno(f), &st) != 0 || !S_ISREG(st.st_mode)) { if (f) fclose(f); return -1; }
     *data = malloc(st.st_size + 1);
     *len = fread(*data, 1, st.st_size, f);
@@ -341,12 +343,9 @@ static HRESULT GetMachineState(void *p, int cookie, BSTR *addr, uint8_t *state, 
 
 static HRESULT GetImage(void *p, BSTR file, void **strm, uint32_t *size)
 {
-    char *path = path_of(SRV(p, vtbl), file);
     unsigned char *data;
     size_t len;
-    int r = read_file(path, &data, &len);
-    free(path);
-    if (r) return FILE_NOT_FOUND;
+    if (read_file(SRV(p, vtbl), file, &data, &len)) return FILE_NOT_FOUND;
     stream_new(data, len, strm, size);
     return S_OK;
 }
@@ -518,12 +517,9 @@ static HRESULT LoadStitch(void *p, int cookie, BSTR name)
 {
     Srv *s = SRV(p, vtbl);
     CONN(c, cookie);
-    char *path = path_of(s, name);
     unsigned char *data;
     size_t len;
-    int r = read_file(path, &data, &len);
-    free(path);
-    if (r) return FILE_NOT_FOUND;
+    if (read_file(s, name, &data, &len)) return FILE_NOT_FOUND;
     set_design(s, c, bstr_dup(name), data, len);
     return S_OK;
 }
