@@ -21,75 +21,75 @@ namespace EsmService
         
         public int m_dwCookie;
         
-        public void OnSendStart(int a)
+        public void OnSendStart(int dwCookie)
         {
             if ((this.m_OnSendStartDelegate != null))
             {
-                this.m_OnSendStartDelegate(a);
+                this.m_OnSendStartDelegate(dwCookie);
                 return;
             }
         }
         
-        public void OnSyncSetup(int a, int b, int c)
+        public void OnSyncSetup(int nSyncMode, int dwCookie, int bSync)
         {
             if ((this.m_OnSyncSetupDelegate != null))
             {
-                this.m_OnSyncSetupDelegate(a, b, c);
+                this.m_OnSyncSetupDelegate(nSyncMode, dwCookie, bSync);
                 return;
             }
         }
         
-        public void OnComplete(int a, int b, int c)
+        public void OnComplete(int dwCookie, int bNormal, int needleNo)
         {
             if ((this.m_OnCompleteDelegate != null))
             {
-                this.m_OnCompleteDelegate(a, b, c);
+                this.m_OnCompleteDelegate(dwCookie, bNormal, needleNo);
                 return;
             }
         }
         
-        public void OnFilenameAck(int a, string b, int c, out int d)
+        public void OnFilenameAck(int dwCookie, string name, int nRemain, out int nTotal)
         {
             if ((this.m_OnFilenameAckDelegate != null))
             {
-                this.m_OnFilenameAckDelegate(a, b, c, out d);
+                this.m_OnFilenameAckDelegate(dwCookie, name, nRemain, out nTotal);
                 return;
             }
-            d = 0;
+            nTotal = 0;
         }
         
-        public void OnProgress(int a, byte b, int c, int d, int e, ushort f, byte g)
+        public void OnProgress(int dwCookie, byte state, int nPos, int nMax, int nError, ushort nRot, byte nNeedleNo)
         {
             if ((this.m_OnProgressDelegate != null))
             {
-                this.m_OnProgressDelegate(a, b, c, d, e, f, g);
+                this.m_OnProgressDelegate(dwCookie, state, nPos, nMax, nError, nRot, nNeedleNo);
                 return;
             }
         }
         
-        public void OnSendStop(int a, int b)
+        public void OnSendStop(int dwCookie, int state)
         {
             if ((this.m_OnSendStopDelegate != null))
             {
-                this.m_OnSendStopDelegate(a, b);
+                this.m_OnSendStopDelegate(dwCookie, state);
                 return;
             }
         }
         
-        public void OnSendProgress(int a, int b)
+        public void OnSendProgress(int dwCookie, int ratio)
         {
             if ((this.m_OnSendProgressDelegate != null))
             {
-                this.m_OnSendProgressDelegate(a, b);
+                this.m_OnSendProgressDelegate(dwCookie, ratio);
                 return;
             }
         }
         
-        public void OnStatusChange(int a, byte b)
+        public void OnStatusChange(int dwCookie, byte state)
         {
             if ((this.m_OnStatusChangeDelegate != null))
             {
-                this.m_OnStatusChangeDelegate(a, b);
+                this.m_OnStatusChangeDelegate(dwCookie, state);
                 return;
             }
         }
