@@ -143,7 +143,7 @@ namespace EsmService
     [ComImport()]
     [GuidAttribute("1C90BEAE-2BC3-4DA7-88C3-45127CAC07AA")]
     [InterfaceTypeAttribute(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeLibTypeAttribute(((short)4096))]
+    [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable)]
     public interface IEsmSrvEvents
     {
         /// <summary>
@@ -258,7 +258,7 @@ namespace EsmService
     /// </summary>
     [ComImport()]
     [GuidAttribute("E759E57D-DE14-4B9F-BDD2-FDA0089BB219")]
-    [TypeLibTypeAttribute(((short)4160))]
+    [TypeLibTypeAttribute(TypeLibTypeFlags.FDispatchable | TypeLibTypeFlags.FDual)]
     public interface IEsmSrv
     {
         /// <summary>

@@ -109,7 +109,7 @@ namespace EsmService
     }
 
     [global::System.Runtime.InteropServices.GuidAttribute("E5BC18E0-D97C-4C9B-92AB-6E365580E0CD")]
-    [global::System.Runtime.InteropServices.TypeLibTypeAttribute(((short)2))]
+    [global::System.Runtime.InteropServices.TypeLibTypeAttribute(global::System.Runtime.InteropServices.TypeLibTypeFlags.FCanCreate)]
     [global::System.Runtime.InteropServices.ClassInterfaceAttribute(global::System.Runtime.InteropServices.ClassInterfaceType.None)]
     [global::System.Runtime.InteropServices.ComSourceInterfacesAttribute("EsmService.IEsmSrvEvents\0\0")]
     [global::System.Runtime.InteropServices.ComImportAttribute()]
