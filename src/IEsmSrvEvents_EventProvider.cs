@@ -35,34 +35,15 @@ namespace EsmService {
         private UCOMIConnectionPoint m_ConnectionPoint;
         
         /// <summary>
-        /// Looks up the connection point for the event interface identified by the GUID below and
+        /// Looks up the connection point for the event interface, by the GUID of IEsmSrvEvents, and
         /// starts an empty helper list. It overwrites both fields, so it must only run while the
         /// connection point is null, which is how the add methods call it.
         /// </summary>
         private void Init() {
-            UCOMIConnectionPoint tmp = null;
-            System.Guid g;
-            g = new System.Guid(new byte[] {
-                        174,
-                        190,
-                        144,
-                        28,
-                        195,
-                        43,
-                        167,
-                        77,
-                        136,
-                        195,
-                        69,
-                        18,
-                        124,
-                        172,
-                        7,
-                        170});
+            System.Guid g = typeof(IEsmSrvEvents).GUID;
             // If this call throws, the exception leaves the calling add method with its lock
             // released, and m_ConnectionPoint stays null so a later add retries Init.
-            m_ConnectionPointContainer.FindConnectionPoint(ref g, out tmp);
-            m_ConnectionPoint = ((UCOMIConnectionPoint)(tmp));
+            m_ConnectionPointContainer.FindConnectionPoint(ref g, out m_ConnectionPoint);
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
         
